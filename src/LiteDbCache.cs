@@ -55,10 +55,10 @@ namespace QuaraNo.Cms.LiteDBCache
             this.CacheFilename = "cache.db";
             this.CollectionName = type.Name.LettersDigitsOnly('_');
 
-            // The folder is never created here, so it must already exist or construction throws.
+            // The type's folder is created on first use.
             if (!PathHelpers.DirectoryExists(this.CachePath))
             {
-                throw new DirectoryNotFoundException(CachePath);
+                Directory.CreateDirectory(this.CachePath);
             }
 
             string fullDbFilePath = PathHelpers.Normalize(this.CachePath, this.CacheFilename);
@@ -138,6 +138,7 @@ namespace QuaraNo.Cms.LiteDBCache
                 else
                 {
                     _collection.Update(value);
+                    cachedValue = Get(new BsonValue(id));
                 }
 
                 return cachedValue;
