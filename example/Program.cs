@@ -18,7 +18,7 @@ namespace Example
     {
         public static void Main(string[] args)
         {
-            var cache = new LiteDbCache<Page>(new CmsApplicationInfo { PrivateStoragePath = args[0] });
+            using var cache = new LiteDbCache<Page>(new CmsApplicationInfo { PrivateStoragePath = args[0] });
 
             Page home = cache.Set(new Page { Slug = "home", Title = "Home" });
             Page about = cache.Set(new Page { Slug = "about", Title = "About us" });

@@ -13,7 +13,7 @@ namespace QuaraNo.Cms.LiteDBCache
     /// Each T gets its own folder named from its full type name, holding cache.db with one
     /// collection named from the short type name.
     /// </summary>
-    public class LiteDbCache<T>
+    public class LiteDbCache<T> : IDisposable
         where T : class, new()
     {
         protected virtual string CachePath { get; set; }
@@ -93,6 +93,14 @@ namespace QuaraNo.Cms.LiteDBCache
             }
         }
 
+        /// <summary>
+        /// Closes the data file, so the type's cache can be opened again.
+        /// </summary>
+        public virtual void Dispose()
+        {
+            _db?.Dispose();
+        }
+
         public virtual T Get(BsonValue id)
         {
             return _collection.FindById(id);
@@ -119,7 +127,7 @@ namespace QuaraNo.Cms.LiteDBCache
                 {
                     throw new Exception($"Type {typeof(T)} contains no Id property");
                 }
-                if (_idProperty.GetType().IsNullable())
+                if (_idProperty.PropertyType.IsNullable())
                 {
                     throw new Exception($"Id property is a nullable type. Type={typeof(T)}");
                 }
